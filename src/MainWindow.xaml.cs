@@ -305,6 +305,7 @@ namespace VLauncher
                 {
                     System.Diagnostics.Process.Start(PATCH_DATA["loginurl"]);
                     System.Windows.Application.Current.Shutdown();
+                    return;
                 }
             }
 
@@ -485,7 +486,7 @@ namespace VLauncher
             GameStartButton_LUNIAZ.IsEnabled = true;
             GameStartButton_MSTAR.IsEnabled = true;
 
-            ChangeNewLauncher();
+            if (ChangeNewLauncher()) return;
             RunProcess(_gameFileName, _cmdline);
             optionWin.Close();
             this.Close();

@@ -156,6 +156,8 @@ namespace VLauncher
                     _resolution = lineData[1];
                 } else if (lineData[0].ToLower() == "graphiclevel") {
                     _graphiclevel = lineData[1];
+                } else if (lineData[0].ToLower() == "gameserver") {
+                    _selectGameserver = lineData[1];
                 }
             }
 
@@ -245,7 +247,6 @@ namespace VLauncher
                     _graphiclevel = GraphicsQuality_ComboBox.SelectedIndex.ToString();
                     str[i] = lineData[0] + Op + _graphiclevel;
                 } else if (lineData[0].ToLower() == "gameserver") {
-                    // A null _selectGameserver writes "gameserver: " with an empty value.
                     str[i] = lineData[0] + Op + _selectGameserver;
                 }
 
