@@ -158,9 +158,9 @@ namespace VLauncher
         #endregion
 
         #region Maintenance(점검)
-        private void EndMaintenance(object sender, RunWorkerCompletedEventArgs e)
+        private async void EndMaintenance(object sender, RunWorkerCompletedEventArgs e)
         {
-            DoPatch();
+            await DoPatch();
         }
 
         private void CheckMaintenance(object sender, DoWorkEventArgs e)
@@ -430,7 +430,7 @@ namespace VLauncher
                 {
                     Process _p = new Process()
                     {
-                        StartInfo = { FileName = fileinfo.Name },
+                        StartInfo = { FileName = fileinfo.FullName },
                         EnableRaisingEvents = true
                     };
 
@@ -616,7 +616,7 @@ namespace VLauncher
 
                 System.Windows.MessageBox.Show("Restart with the new launcher.");
 
-                RunProcess(_new_path, _cmdline);
+                Process.Start(_new_path, _cmdline);
                 this.optionWin.Close();
                 this.Close();
                 return true;

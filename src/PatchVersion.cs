@@ -52,7 +52,7 @@ namespace VLauncher
 	 	*/
         public bool CurClientVersionCheck()
         {
-            foreach (KeyValuePair<string,string> x in _main.PATCH_DATA) {
+            foreach (KeyValuePair<string,string> x in new List<KeyValuePair<string,string>>(_main.PATCH_DATA)) {
 
                 // GetPrivateProfileString copies at most size minus one characters, so values here
                 // are cut to 31 characters. A missing key yields "".

@@ -187,10 +187,13 @@ namespace VLauncher
             }
 
             /// 해상도
-            ResolutionComboBoxUISet(_resolution.Replace(" ", " x "));
+            if (_resolution != null) {
+                ResolutionComboBoxUISet(_resolution.Replace(" ", " x "));
+            }
 
             /// 그래픽 품질
-            GraphicsQualityComboBoxUISet(int.Parse(_graphiclevel));
+            int nGraphicLevel;
+            GraphicsQualityComboBoxUISet(int.TryParse(_graphiclevel, out nGraphicLevel) ? nGraphicLevel : -1);
 
             return true;
         }
