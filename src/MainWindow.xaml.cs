@@ -292,7 +292,7 @@ namespace VLauncher
 
             _patchDownload.strPatchAddress = PATCH_DATA["patchurl"];
             _patchDownload.strDownloadPath = AppDomain.CurrentDomain.BaseDirectory + "Downloaded Patches\\";
-            _patchDownload.SetMaterIP();
+            _patchDownload.SetMasterIP();
         }
         #endregion
 
@@ -466,8 +466,8 @@ namespace VLauncher
             DownloadFileName_TextBlock.Text = "";
             DownloadNowFileByte_TextBlock.Text = "";
 
-            DownloadTotlaByte_TextBlock.Text = "Complete!";
-            DownloadTotlaByte_TextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFF99"));
+            DownloadTotalByte_TextBlock.Text = "Complete!";
+            DownloadTotalByte_TextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFF99"));
             LatestVersion_TextBlock.Text = "[" + PATCH_DATA["version"] + "]";
             CurrentVersion_TextBlock.Text = "[" + PATCH_DATA["version"] + "]";
             CurrentVersion_TextBlock.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E1E1E1"));
@@ -682,7 +682,7 @@ namespace VLauncher
         const string REGKEY_JALVETIX = @"Jalvetix";
         const string VAL_PATH = @"PATH";
         const string VAL_FILENAME = @"FILENAME";
-        const string VAL_VERION = @"VERSION";
+        const string VAL_VERSION = @"VERSION";
 
         private void WriteRegistryToGame(string subKey, string path, string filename, int version)
         {
@@ -692,18 +692,18 @@ namespace VLauncher
 
                 newKey.SetValue(VAL_PATH, path, RegistryValueKind.String);
                 newKey.SetValue(VAL_FILENAME, filename, RegistryValueKind.String);
-                newKey.SetValue(VAL_VERION, version, RegistryValueKind.DWord);
+                newKey.SetValue(VAL_VERSION, version, RegistryValueKind.DWord);
             }
         }
 
         private void WriteRegistryJalvetixReg2RenroMexReg(string jalvetixRegiKey, string renromexRegiKey)
         {
-            RegistryKey regi_SSC_live = Registry.CurrentUser.OpenSubKey(REGKEY_SOFTWARE + "\\" + jalvetixRegiKey, true);
-            if (regi_SSC_live != null)
+            RegistryKey jalvetixKey = Registry.CurrentUser.OpenSubKey(REGKEY_SOFTWARE + "\\" + jalvetixRegiKey, true);
+            if (jalvetixKey != null)
             {
-                string path = regi_SSC_live.GetValue(VAL_PATH).ToString();
-                int version = (int)regi_SSC_live.GetValue(VAL_VERION);
-                string filename = regi_SSC_live.GetValue(VAL_FILENAME).ToString();
+                string path = jalvetixKey.GetValue(VAL_PATH).ToString();
+                int version = (int)jalvetixKey.GetValue(VAL_VERSION);
+                string filename = jalvetixKey.GetValue(VAL_FILENAME).ToString();
 
                 WriteRegistryToGame(renromexRegiKey, path, filename, version);
             }

@@ -53,7 +53,7 @@ namespace VLauncher
 
         #region 점검
         /** 이 PC 의 IP 가 마스터 목록에 있으면 점검을 기다리지 않는다 */
-        public void SetMaterIP()
+        public void SetMasterIP()
         {
             try
             {
@@ -168,7 +168,7 @@ namespace VLauncher
             _main.PatchTotalDownload_ProgressBar.Maximum = nTotalSize;
             _main.PatchTotalDownload_ProgressBar.SetValue(0);
 
-            _main.DownloadTotlaByte_TextBlock.Text = "0 / " + nTotalSize.ToString() + " Byte";
+            _main.DownloadTotalByte_TextBlock.Text = "0 / " + nTotalSize.ToString() + " Byte";
             _main.LatestVersion_TextBlock.Text = "[" + FinalDownloadPatchList.Last() + "]";
             _main.CurrentVersion_TextBlock.Text = "[" + _main.PATCH_DATA["version"] + "]";
             return true;
@@ -196,7 +196,7 @@ namespace VLauncher
                             _main.PatchNowDownload_ProgressBar.SetValue(e.BytesReceived);
                             _main.PatchTotalDownload_ProgressBar.SetValue(dTotal);
                             _main.DownloadNowFileByte_TextBlock.Text = e.BytesReceived.ToString() + " / " + nFileSize.ToString() + " Byte";
-                            _main.DownloadTotlaByte_TextBlock.Text = dTotal.ToString() + " / " + _main.PatchTotalDownload_ProgressBar.Maximum.ToString() + " Byte";
+                            _main.DownloadTotalByte_TextBlock.Text = dTotal.ToString() + " / " + _main.PatchTotalDownload_ProgressBar.Maximum.ToString() + " Byte";
                         };
                         await client.DownloadFileTaskAsync(strPatchAddress + version + "/" + file.Key, strFilePath);
                     }

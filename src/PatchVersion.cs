@@ -211,14 +211,14 @@ namespace VLauncher
                 /** 설정에 따라 처리 */
                 for (int i = 0; i < PatchLength; i++) {
 
-                    FileSystemInfo isFile = new DirectoryInfo(String_Data[i]);
-                    if (!isFile.Exists)
-                        isFile = new FileInfo(String_Data[i]);
+                    FileSystemInfo fileEntry = new DirectoryInfo(String_Data[i]);
+                    if (!fileEntry.Exists)
+                        fileEntry = new FileInfo(String_Data[i]);
 
                     // Deleting a non-empty directory throws, and the catch then ends the loop, so
                     // later entries are not deleted.
-                    if (isFile.Exists)
-                            isFile.Delete();
+                    if (fileEntry.Exists)
+                            fileEntry.Delete();
                     
                 }
 
