@@ -259,10 +259,8 @@ namespace VLauncher
         #region WebBrowser Setting
         private void CheckWebBrowser()
         {
-            int browserMajorVersion = 7;
-            int ieVer = 11999;
-
-            browserMajorVersion = EventWebView.WebBrowser.Version.Major;
+            int ieVer;
+            int browserMajorVersion = EventWebView.WebBrowser.Version.Major;
 
             if (browserMajorVersion >= 11) ieVer = 11001;
             else if (browserMajorVersion == 10) ieVer = 10001;
@@ -520,8 +518,6 @@ namespace VLauncher
         {
             ProcessStartInfo ProcessInfo = new ProcessStartInfo(FileName);
 
-            ProcessInfo.FileName = FileName;
-
             var newargs = Args;
             if (PATCH_DATA["newparam"] == "")
             {
@@ -567,30 +563,25 @@ namespace VLauncher
 
 
             string _path = AppDomain.CurrentDomain.BaseDirectory;
-            string _new_path = _path + "VLauncher.exe";
+            string _launcher_path = _path + "VLauncher.exe";
 
             // _New 붙은 걸로 교체
-            string file_path = _new_path;
-            string _new_file_path = file_path.Insert(file_path.LastIndexOf('.'), "_New");
+            string _new_file_path = _launcher_path.Insert(_launcher_path.LastIndexOf('.'), "_New");
 
             FileInfo fileinfo = new FileInfo(_new_file_path);
             if (fileinfo.Exists)
             {
                 // 이름 바꾸고
-                file_path = _new_path;
-                FileInfo _old_fileinfo = new FileInfo(file_path);
+                FileInfo _old_fileinfo = new FileInfo(_launcher_path);
 
-                _new_file_path = _new_path + "_old";
-                FileInfo _new_old_fileinfo = new FileInfo(_new_file_path);
-                if (_new_old_fileinfo.Exists)
-                    _new_old_fileinfo.Delete();
+                FileInfo _backup_fileinfo = new FileInfo(_launcher_path + "_old");
+                if (_backup_fileinfo.Exists)
+                    _backup_fileinfo.Delete();
 
-                _old_fileinfo.MoveTo(_new_file_path);
+                _old_fileinfo.MoveTo(_launcher_path + "_old");
 
                 // _New 붙은 걸로 교체
-                file_path = _new_path;
-                _new_file_path = file_path;
-                fileinfo.MoveTo(_new_file_path);
+                fileinfo.MoveTo(_launcher_path);
 
                 NewLauncher = true;
             }
@@ -616,7 +607,7 @@ namespace VLauncher
 
                 System.Windows.MessageBox.Show("Restart with the new launcher.");
 
-                Process.Start(_new_path, _cmdline);
+                Process.Start(_launcher_path, _cmdline);
                 this.optionWin.Close();
                 this.Close();
                 return true;
